@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace VSPerfView
+{
+    public partial class App : Application
+    {
+    }
+}
