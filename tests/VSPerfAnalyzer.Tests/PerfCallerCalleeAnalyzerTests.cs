@@ -73,6 +73,19 @@ namespace VSPerfAnalyzer.Tests
         }
 
         [Fact]
+        public void Instrumentation2010ReportTakesItsLastTwoColumns()
+        {
+            var analyzer = Analyze(
+                "\"Root\",\"Svc.Start\",1,900,90,880,\"100,00\",\"10,00\"",
+                "\"Callee\",\"Svc.Loop\",4,810,0,800,\"90,00\",\"0,00\"",
+                "\"Root\",\"Svc.Loop\",4,810,720,800,\"90,00\",\"80,00\"",
+                "\"Caller\",\"Svc.Start\",4,810,720,800,\"90,00\",\"80,00\"");
+
+            Assert.Equal(Tuple.Create("Root", "Svc.Start", 100.0, 10.0), analyzer.Find("Svc.Start").Item1);
+            Assert.Equal(new[] { "Svc.Start" }, analyzer.FindCallers("Svc.Loop").Select(c => c.Item2).ToArray());
+        }
+
+        [Fact]
         public void EmptyFileOrNoReportIsEmpty()
         {
             Assert.True(Analyze().IsEmpty);

@@ -426,7 +426,7 @@ namespace VSPerfAnalyzer
                                 {
                                     if ((nextStr6 = nextStr5.TailOrNull).TailOrNull != null)
                                     {
-                                        FSharpList<string> nextStr7 = nextStr6.TailOrNull;
+                                        FSharpList<string> nextStr7 = nextStr6;
                                         FSharpOption<double> nextBit7 = ParseLocalizedDouble(nextStr7.HeadOrDefault);
                                         if (nextBit7 != null && nextStr7.TailOrNull.TailOrNull != null)
                                         {
