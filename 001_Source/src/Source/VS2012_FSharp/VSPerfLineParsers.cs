@@ -41,20 +41,18 @@ namespace VSPerfAnalyzer
             public override FSharpOption<FSharpFunc<string, FSharpOption<Tuple<string, string, double, double>>>> Invoke(string str)
             {
                 // a wider line also fits the start of a narrower pattern: try the widest first
-                FSharpFunc<string, FSharpOption<Tuple<string, string, double, double>>> instrument2010 = new VSPerfParsing.Instrument2010LineParser();
-                if (instrument2010.Invoke(str) != null)
+                FSharpFunc<string, FSharpOption<Tuple<string, string, double, double>>>[] parsers =
                 {
-                    return FSharpOption<FSharpFunc<string, FSharpOption<Tuple<string, string, double, double>>>>.Some(instrument2010);
-                }
-                FSharpFunc<string, FSharpOption<Tuple<string, string, double, double>>> sample = new VSPerfParsing.SampleLineParser();
-                if (sample.Invoke(str) != null)
+                    new VSPerfParsing.Instrument2010LineParser(),
+                    new VSPerfParsing.SampleLineParser(),
+                    new VSPerfParsing.Instrument2012LineParser()
+                };
+                foreach (FSharpFunc<string, FSharpOption<Tuple<string, string, double, double>>> parser in parsers)
                 {
-                    return FSharpOption<FSharpFunc<string, FSharpOption<Tuple<string, string, double, double>>>>.Some(sample);
-                }
-                FSharpFunc<string, FSharpOption<Tuple<string, string, double, double>>> instrument2012 = new VSPerfParsing.Instrument2012LineParser();
-                if (instrument2012.Invoke(str) != null)
-                {
-                    return FSharpOption<FSharpFunc<string, FSharpOption<Tuple<string, string, double, double>>>>.Some(instrument2012);
+                    if (parser.Invoke(str) != null)
+                    {
+                        return FSharpOption<FSharpFunc<string, FSharpOption<Tuple<string, string, double, double>>>>.Some(parser);
+                    }
                 }
                 return null;
             }
