@@ -236,36 +236,34 @@ namespace VSPerfAnalyzer
             }
         }
 
-        internal static Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>> ProcessParseStep(FSharpOption<FSharpFunc<string, FSharpOption<Tuple<string, string, double, double>>>> parserFunc, FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>> arg00, FSharpOption<Tuple<string, string, double, double>> arg10, FSharpList<Tuple<string, string, double, double>> arg20, FSharpList<Tuple<string, string, double, double>> arg30, string arg4)
+        internal static Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>> ProcessParseStep(FSharpOption<FSharpFunc<string, FSharpOption<Tuple<string, string, double, double>>>> parserFunc, FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>> blocks, FSharpOption<Tuple<string, string, double, double>> root, FSharpList<Tuple<string, string, double, double>> callers, FSharpList<Tuple<string, string, double, double>> callees, string line)
         {
-            FSharpOption<Tuple<string, string, double, double>> result = parserFunc.Value.Invoke(arg4);
-            if ((object)result != null)
+            FSharpOption<Tuple<string, string, double, double>> result = parserFunc.Value.Invoke(line);
+            if (result != null)
             {
-                if (global::System.String.Equals(result.Value.Item1, "Root") && LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<FSharpOption<Tuple<string, string, double, double>>>(arg10, null))
+                if (global::System.String.Equals(result.Value.Item1, "Root") && LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<FSharpOption<Tuple<string, string, double, double>>>(root, null))
                 {
-                    return new Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(arg00, new Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(result, FSharpList<Tuple<string, string, double, double>>.Empty, FSharpList<Tuple<string, string, double, double>>.Empty));
+                    return new Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(blocks, new Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(result, FSharpList<Tuple<string, string, double, double>>.Empty, FSharpList<Tuple<string, string, double, double>>.Empty));
                 }
             }
-            PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit> format;
-            if ((object)result == null)
+            if (result == null)
             {
-                format = new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("Skipping %s\n");
-                PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Out, format).Invoke(arg4);
-                return new Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(arg00, new Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(arg10, arg20, arg30));
+                PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("Skipping %s\n")).Invoke(line);
+                return new Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(blocks, new Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(root, callers, callees));
             }
             if (global::System.String.Equals(result.Value.Item1, "Root"))
             {
-                return new Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>.Cons(new Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(arg10.Value, arg20, arg30), arg00), new Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(result, FSharpList<Tuple<string, string, double, double>>.Empty, FSharpList<Tuple<string, string, double, double>>.Empty));
+                return new Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>.Cons(new Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(root.Value, callers, callees), blocks), new Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(result, FSharpList<Tuple<string, string, double, double>>.Empty, FSharpList<Tuple<string, string, double, double>>.Empty));
             }
             if (global::System.String.Equals(result.Value.Item1, "Caller"))
             {
-                return new Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(arg00, new Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(arg10, FSharpList<Tuple<string, string, double, double>>.Cons(result.Value, arg20), arg30));
+                return new Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(blocks, new Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(root, FSharpList<Tuple<string, string, double, double>>.Cons(result.Value, callers), callees));
             }
             if (global::System.String.Equals(result.Value.Item1, "Callee"))
             {
-                return new Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(arg00, new Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(arg10, arg20, FSharpList<Tuple<string, string, double, double>>.Cons(result.Value, arg30)));
+                return new Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(blocks, new Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(root, callers, FSharpList<Tuple<string, string, double, double>>.Cons(result.Value, callees)));
             }
-            return new Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(arg00, new Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(arg10, arg20, arg30));
+            return new Tuple<FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>, Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(blocks, new Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(root, callers, callees));
         }
 
         internal static FSharpOption<int> TryParseInt(string str)
@@ -290,11 +288,11 @@ namespace VSPerfAnalyzer
 
         internal static FSharpOption<double> ParseLocalizedDouble(string str)
         {
-            string f = str.Replace("\"", "").Replace(',', '.');
-            double m = 0d;
-            if (Double.TryParse(f, NumberStyles.Float, (IFormatProvider)CultureInfo.InvariantCulture, out m))
+            string unquoted = str.Replace("\"", "").Replace(',', '.');
+            double value = 0d;
+            if (Double.TryParse(unquoted, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
             {
-                return FSharpOption<double>.Some(m);
+                return FSharpOption<double>.Some(value);
             }
             return null;
         }
@@ -344,11 +342,7 @@ namespace VSPerfAnalyzer
                                     FSharpOption<double> nextBit6 = ParseLocalizedDouble(nextStr5.HeadOrDefault);
                                     if (nextBit6 != null && nextStr5.TailOrNull.TailOrNull == null)
                                     {
-                                        string item = nextBit.Value;
-                                        double item2 = nextBit5.Value;
-                                        string item4 = nextBit2.Value;
-                                        double item5 = nextBit6.Value;
-                                        return FSharpOption<Tuple<string, string, double, double>>.Some(new Tuple<string, string, double, double>(item, item4, item2, item5));
+                                        return FSharpOption<Tuple<string, string, double, double>>.Some(new Tuple<string, string, double, double>(nextBit.Value, nextBit2.Value, nextBit5.Value, nextBit6.Value));
                                     }
                                 }
                             }
@@ -384,11 +378,7 @@ namespace VSPerfAnalyzer
                                 FSharpOption<double> nextBit5 = ParseLocalizedDouble(nextStr4.HeadOrDefault);
                                 if (nextBit5 != null && nextStr4.TailOrNull.TailOrNull == null)
                                 {
-                                    string item = nextBit.Value;
-                                    double item2 = nextBit4.Value;
-                                    string item4 = nextBit2.Value;
-                                    double item5 = nextBit5.Value;
-                                    return FSharpOption<Tuple<string, string, double, double>>.Some(new Tuple<string, string, double, double>(item, item4, item2, item5));
+                                    return FSharpOption<Tuple<string, string, double, double>>.Some(new Tuple<string, string, double, double>(nextBit.Value, nextBit2.Value, nextBit4.Value, nextBit5.Value));
                                 }
                             }
                         }
@@ -426,19 +416,14 @@ namespace VSPerfAnalyzer
                                 {
                                     if ((nextStr6 = nextStr5.TailOrNull).TailOrNull != null)
                                     {
-                                        FSharpList<string> nextStr7 = nextStr6;
-                                        FSharpOption<double> nextBit7 = ParseLocalizedDouble(nextStr7.HeadOrDefault);
-                                        if (nextBit7 != null && nextStr7.TailOrNull.TailOrNull != null)
+                                        FSharpOption<double> nextBit7 = ParseLocalizedDouble(nextStr6.HeadOrDefault);
+                                        if (nextBit7 != null && nextStr6.TailOrNull.TailOrNull != null)
                                         {
-                                            FSharpList<string> nextStr8 = nextStr7.TailOrNull;
-                                            FSharpOption<double> nextBit8 = ParseLocalizedDouble(nextStr8.HeadOrDefault);
-                                            if (nextBit8 != null && nextStr8.TailOrNull.TailOrNull == null)
+                                            FSharpList<string> nextStr7 = nextStr6.TailOrNull;
+                                            FSharpOption<double> nextBit8 = ParseLocalizedDouble(nextStr7.HeadOrDefault);
+                                            if (nextBit8 != null && nextStr7.TailOrNull.TailOrNull == null)
                                             {
-                                                string item = nextBit.Value;
-                                                string item2 = nextBit2.Value;
-                                                double item3 = nextBit7.Value;
-                                                double item4 = nextBit8.Value;
-                                                return FSharpOption<Tuple<string, string, double, double>>.Some(new Tuple<string, string, double, double>(item, item2, item3, item4));
+                                                return FSharpOption<Tuple<string, string, double, double>>.Some(new Tuple<string, string, double, double>(nextBit.Value, nextBit2.Value, nextBit7.Value, nextBit8.Value));
                                             }
                                         }
                                     }
@@ -466,15 +451,15 @@ namespace VSPerfAnalyzer
                         new Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(null, FSharpList<Tuple<string, string, double, double>>.Empty, FSharpList<Tuple<string, string, double, double>>.Empty)
                     ),
                     inputLines);
-            Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>> item = res.Item2;
-            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<FSharpOption<Tuple<string, string, double, double>>>(item.Item1, null))
+            Tuple<FSharpOption<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>> inwork = res.Item2;
+            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<FSharpOption<Tuple<string, string, double, double>>>(inwork.Item1, null))
             {
                 return res.Item1;
             }
             FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>> blocks = res.Item1;
-            FSharpOption<Tuple<string, string, double, double>> root = item.Item1;
-            FSharpList<Tuple<string, string, double, double>> callers = item.Item2;
-            FSharpList<Tuple<string, string, double, double>> callees = item.Item3;
+            FSharpOption<Tuple<string, string, double, double>> root = inwork.Item1;
+            FSharpList<Tuple<string, string, double, double>> callers = inwork.Item2;
+            FSharpList<Tuple<string, string, double, double>> callees = inwork.Item3;
             return FSharpList<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>.Cons(new Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>(root.Value, callers, callees), blocks);
         }
 
