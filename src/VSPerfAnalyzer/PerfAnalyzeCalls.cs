@@ -11,7 +11,7 @@ namespace VSPerfAnalyzer {
                 MapModule.Empty<string, Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(),
                 myStacksSeq);
             findEmptyCallers = SeqModule.Map(new TupleClosures.KeySelector(),
-                SeqModule.Filter(new TupleClosures.IsTailEmpty(), myStacksSeq));
+                SeqModule.Filter(new TupleClosures.HasNoCallers(), myStacksSeq));
 
             var pairs = SeqModule.ToArray(myStacksSeq);
             var compare = new TupleClosures.PartialCompareFactory();

@@ -14,8 +14,7 @@ namespace PerfComparison
             internal EntryMapAdder() {}
             public override FSharpMap<string, Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>> Invoke(FSharpMap<string, Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>> map, Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>> x)
             {
-                string f = x.Item1.Item2;
-                return MapModule.Add<string, Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(f, x, map);
+                return MapModule.Add<string, Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>>(x.Item1.Item2, x, map);
             }
         }
 
@@ -25,19 +24,17 @@ namespace PerfComparison
             internal KeySelector() {}
             public override string Invoke(Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>> tupledArg)
             {
-                Tuple<string, string, double, double> f = tupledArg.Item1;
-                return f.Item2;
+                return tupledArg.Item1.Item2;
             }
         }
 
         [Serializable]
-        internal class IsTailEmpty : FSharpFunc<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>, bool>
+        internal class HasNoCallers : FSharpFunc<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>, bool>
         {
-            internal IsTailEmpty() {}
+            internal HasNoCallers() {}
             public override bool Invoke(Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>> tupledArg)
             {
-                FSharpList<Tuple<string, string, double, double>> m = tupledArg.Item2;
-                return m.TailOrNull == null;
+                return tupledArg.Item2.TailOrNull == null;
             }
         }
 
@@ -45,25 +42,22 @@ namespace PerfComparison
         internal class EsTupleComparer : FSharpFunc<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>, int>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public Tuple<string, string, double, double> FirstArg;
+            public Tuple<string, string, double, double> Root;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpList<Tuple<string, string, double, double>> SecondArg;
+            public FSharpList<Tuple<string, string, double, double>> Callers;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpList<Tuple<string, string, double, double>> ThirdArg;
+            public FSharpList<Tuple<string, string, double, double>> Callees;
 
-            internal EsTupleComparer(Tuple<string, string, double, double> f, FSharpList<Tuple<string, string, double, double>> m, FSharpList<Tuple<string, string, double, double>> s)
+            internal EsTupleComparer(Tuple<string, string, double, double> root, FSharpList<Tuple<string, string, double, double>> callers, FSharpList<Tuple<string, string, double, double>> callees)
             {
-                FirstArg = f;
-                SecondArg = m;
-                ThirdArg = s;
+                Root = root;
+                Callers = callers;
+                Callees = callees;
             }
 
             public override int Invoke(Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>> tupledArg)
             {
-                Tuple<string, string, double, double> f = tupledArg.Item1;
-                FSharpList<Tuple<string, string, double, double>> m = tupledArg.Item2;
-                FSharpList<Tuple<string, string, double, double>> s = tupledArg.Item3;
-                return VSPerfFunctions.compareEsTuple(this.FirstArg, this.SecondArg, this.ThirdArg, f, m, s);
+                return VSPerfFunctions.compareEsTuple(this.Root, this.Callers, this.Callees, tupledArg.Item1, tupledArg.Item2, tupledArg.Item3);
             }
         }
 
@@ -73,10 +67,7 @@ namespace PerfComparison
             internal PartialCompareFactory() {}
             public override FSharpFunc<Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>>, int> Invoke(Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>> tupledArg)
             {
-                Tuple<string, string, double, double> f = tupledArg.Item1;
-                FSharpList<Tuple<string, string, double, double>> m = tupledArg.Item2;
-                FSharpList<Tuple<string, string, double, double>> s = tupledArg.Item3;
-                return new TupleClosures.EsTupleComparer(f, m, s);
+                return new TupleClosures.EsTupleComparer(tupledArg.Item1, tupledArg.Item2, tupledArg.Item3);
             }
         }
 
@@ -103,8 +94,7 @@ namespace PerfComparison
             internal SecondItemSelector() {}
             public override string Invoke(Tuple<Tuple<string, string, double, double>, FSharpList<Tuple<string, string, double, double>>, FSharpList<Tuple<string, string, double, double>>> tupledArg)
             {
-                Tuple<string, string, double, double> f = tupledArg.Item1;
-                return f.Item2;
+                return tupledArg.Item1.Item2;
             }
         }
 
@@ -114,8 +104,7 @@ namespace PerfComparison
             internal ThirdItemSelector() {}
             public override double Invoke(Tuple<string, string, double, double> tupledArg)
             {
-                double s = tupledArg.Item3;
-                return s;
+                return tupledArg.Item3;
             }
         }
     }
