@@ -158,20 +158,20 @@ namespace VSPerfView
 
         string ExtractFunctionName(StackPanel sp)
         {
-            return ExtractFunctionNameByChild(sp, 0);            
+            return ExtractTextByChild(sp, 0);            
         }
 
         string ExtractInc(StackPanel sp)
         {
-            return ExtractFunctionNameByChild(sp, 1);
+            return ExtractTextByChild(sp, 1);
         }
 
         void UpdateComment(StackPanel sp, string comment)
         {
-            UpdateFunctionNameByChild(sp, 2, comment);          
+            UpdateTextByChild(sp, 2, comment);          
         }
 
-        string ExtractFunctionNameByChild(StackPanel sp, int childIndex)
+        string ExtractTextByChild(StackPanel sp, int childIndex)
         {
             if (sp.Children.Count == 0)
                 return string.Empty;
@@ -186,7 +186,7 @@ namespace VSPerfView
             return tb.Text;
         }
 
-        void UpdateFunctionNameByChild(StackPanel sp, int childIndex, string text)
+        void UpdateTextByChild(StackPanel sp, int childIndex, string text)
         {
             if (sp.Children.Count == 0)
                 return;
