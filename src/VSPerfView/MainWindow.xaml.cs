@@ -300,14 +300,14 @@ namespace VSPerfView
                     // get the name of the caller
                     var fname = ExtractFunctionName(stackPanel);
                     // find all the callers of the caller (if exists)
-                    var callees = _analyzer.FindCallers(fname);
-                    if (callees.IsEmpty)
+                    var callers = _analyzer.FindCallers(fname);
+                    if (callers.IsEmpty)
                         return;
 
                     // for circular references, we need to check the ancestors
                     var parentTreeViewItem = treeViewItem.Parent as TreeViewItem;
 
-                    foreach (var child in callees)
+                    foreach (var child in callers)
                     {
                         var childFname = child.Item2;
                         if (childFname == fname)
